@@ -127,6 +127,7 @@ namespace UnityEngine
                 return;
             }
             GameObject go = (GameObject)obj;
+            go.components.ForEach(c => c.destroyed = true);
             objects.Remove(go);
             go.transform.SetParent(null);
             foreach (Transform child in go.transform.children.ToList())
