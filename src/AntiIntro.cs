@@ -15,6 +15,7 @@ public class AntiIntro : MonoBehaviour
         if (instance == null)
         {
             instance = this;
+            UnityEditorSetting();
             return;
         }
         // A copy from a reloaded scene destroys itself, which keeps the first instance's flag.

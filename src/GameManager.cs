@@ -118,6 +118,7 @@ public class GameManager : MonoBehaviour
         if (encounters[currentWave].playBossMusic)
         {
             MusicManager.instance.PlaySong("Villains Double Agent");
+            inBossFight = true;
         }
 
         // First arena

@@ -30,10 +30,11 @@ public class Shake : MonoBehaviour
         float timeUntilEnd = Time.timeSinceLevelLoad + (duration);
         while (Time.timeSinceLevelLoad < timeUntilEnd) {
 
-            // The offset is left in place when the loop ends.
             art.localPosition = (Vector3)(Random.insideUnitCircle * magnitude);
 
             yield return new WaitForSeconds(frequency);
         }
+        // Back at rest, the centre the offsets are taken around.
+        art.localPosition = Vector3.zero;
     }
 }

@@ -67,7 +67,7 @@ public class SoundManager : MonoBehaviour
 
         // Picks one of several clips at random; an empty clip list throws here.
         source.clip = sound.clips[UnityEngine.Random.Range(0, sound.clips.Length)];
-        // volumeVariation is not applied.
+        source.volume = UnityEngine.Random.Range(sound.volumeVariation.x, sound.volumeVariation.y);
         source.pitch = UnityEngine.Random.Range(sound.pitchVariation.x, sound.pitchVariation.y);
         source.Play();
 
