@@ -35,11 +35,10 @@ namespace UnityEngine
         /// <summary>Drops every object, kept ones included, resets time and loads the scene.</summary>
         public static void NewPlay(string scene)
         {
-            foreach (GameObject go in objects)
+            foreach (GameObject go in objects.ToList())
             {
-                go.destroyed = true;
+                Destroy(go);
             }
-            objects.Clear();
             invokes.Clear();
             routines.Clear();
             destroyQueue.Clear();
