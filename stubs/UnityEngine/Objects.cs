@@ -223,7 +223,8 @@ namespace UnityEngine
             Engine.routines.RemoveAll(r => r.owner == this);
         }
 
-        internal bool Send(string message, params object[] args)
+        /// <summary>Calls the named method, private ones included, as the engine sends its messages.</summary>
+        internal void Send(string message, params object[] args)
         {
             for (Type type = GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {
@@ -231,10 +232,9 @@ namespace UnityEngine
                 if (method != null)
                 {
                     method.Invoke(this, BindingFlags.DoNotWrapExceptions, null, args, null);
-                    return true;
+                    return;
                 }
             }
-            return false;
         }
     }
 }
