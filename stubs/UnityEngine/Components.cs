@@ -27,11 +27,11 @@ namespace UnityEngine
     {
         public Vector2 offset;
         internal virtual Vector2 extent => Vector2.zero;
+        internal Vector2 centre => (Vector2)transform.position + offset;
 
-        internal bool Overlaps(Vector2 centre, Vector2 size)
+        internal bool Overlaps(Vector2 point, Vector2 size)
         {
-            Vector2 mine = (Vector2)transform.position + offset;
-            return System.Math.Abs(mine.x - centre.x) < (extent.x + size.x) / 2 && System.Math.Abs(mine.y - centre.y) < (extent.y + size.y) / 2;
+            return System.Math.Abs(centre.x - point.x) < (extent.x + size.x) / 2 && System.Math.Abs(centre.y - point.y) < (extent.y + size.y) / 2;
         }
     }
 
@@ -65,7 +65,7 @@ namespace UnityEngine
                 {
                     Collider2D a = colliders[i];
                     Collider2D b = colliders[j];
-                    if ((a.GetComponent<Rigidbody2D>() || b.GetComponent<Rigidbody2D>()) && a.Overlaps((Vector2)b.transform.position + b.offset, b.extent))
+                    if ((a.GetComponent<Rigidbody2D>() || b.GetComponent<Rigidbody2D>()) && a.Overlaps(b.centre, b.extent))
                     {
                         now.Add((a, b));
                         if (!touching.Contains((a, b)))
