@@ -219,8 +219,12 @@ public class PlayerAttack : MonoBehaviour
         }
         if (isHit) { SoundManager.instance.PlaySound("Hit on enemy"); }
 
-        // Ending the Attack state here is what allows the next attack and movement again.
-        player.ChangeState(Player.PlayerState.Idle);
+        // Ending the Attack state here is what allows the next attack and movement again; a hurt
+        // taken during the delay runs out on its own timer.
+        if (player.state == Player.PlayerState.Attack)
+        {
+            player.ChangeState(Player.PlayerState.Idle);
+        }
         // Only advanced after the hit resolves, so the combo step counts landed swings, whether or
         // not anything was struck.
         currentAttack++;
@@ -255,7 +259,10 @@ public class PlayerAttack : MonoBehaviour
     {
         durability = maxDurability;
         UpdateUi();
-        player.ChangeState(Player.PlayerState.Idle);
+        if (player.state == Player.PlayerState.Reload)
+        {
+            player.ChangeState(Player.PlayerState.Idle);
+        }
     }
 
     Collider2D[] GetEnemies()
