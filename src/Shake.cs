@@ -27,10 +27,10 @@ public class Shake : MonoBehaviour
     {
         // Uses level time, so it ends by duration, not count. With duration .5 and frequency .01,
         // about 50 offsets are applied.
-        float timeUntilEnd = Time.timeSinceLevelLoad + (duration);
+        float timeUntilEnd = Time.timeSinceLevelLoad + duration;
         while (Time.timeSinceLevelLoad < timeUntilEnd) {
 
-            art.localPosition = (Vector3)(Random.insideUnitCircle * magnitude);
+            art.localPosition = Random.insideUnitCircle * magnitude;
 
             yield return new WaitForSeconds(frequency);
         }
