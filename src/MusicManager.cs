@@ -39,14 +39,14 @@ public class MusicManager : MonoBehaviour
         int i = 0;
         foreach (Song song in songs)
         {
-            AudioSource newClip = Instantiate(audioPlayerPrefab).GetComponent<AudioSource>();
-            newClip.transform.parent = transform;
-            newClip.Stop();
-            newClip.clip = song.clip;
-            newClip.volume = song.volume;
-            newClip.loop = true;
-            newClip.gameObject.name = "Song player: " + song.name;
-            sources[i] = newClip;
+            AudioSource source = Instantiate(audioPlayerPrefab).GetComponent<AudioSource>();
+            source.transform.parent = transform;
+            source.Stop();
+            source.clip = song.clip;
+            source.volume = song.volume;
+            source.loop = true;
+            source.gameObject.name = "Song player: " + song.name;
+            sources[i] = source;
             i++;
         }
     }
